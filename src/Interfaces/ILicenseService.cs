@@ -1,0 +1,9 @@
+namespace Plugin.App.Interfaces
+{
+    public interface ILicenseService
+    {
+        bool IsLicenseActive();
+
+        string GetNoLicenseMessage();
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the plug-in maker's SDK (Plugin.Sdk): JSON helpers over Newtonsoft.Json.
+using Newtonsoft.Json;
+
+namespace Plugin.Sdk.Extensions
+{
+    public static class JsonExtensions
+    {
+        public static T GetObjectFromJson<T>(this string json) => JsonConvert.DeserializeObject<T>(json);
+    }
+}

@@ -1,0 +1,81 @@
+// Stand-in for the POS front's plug-in API (Resto.Front.Api): the members this plug-in calls or implements.
+using Resto.Front.Api.Data.Device;
+using Resto.Front.Api.Data.Device.Results;
+using Resto.Front.Api.Data.Device.Tasks;
+using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api.Data.Organization;
+using Resto.Front.Api.Data.Payments;
+using Resto.Front.Api.Data.Print;
+using Resto.Front.Api.Data.Security;
+using Resto.Front.Api.Devices;
+using Resto.Front.Api.UI;
+using System;
+using System.Collections.Generic;
+
+namespace Resto.Front.Api
+{
+    public interface IPaymentProcessor
+    {
+        string PaymentSystemKey { get; }
+        string PaymentSystemName { get; }
+        void Pay(decimal sum, IOrder order, IPaymentItem paymentItem, Guid transactionId, IPointOfSale pointOfSale, IUser cashier, IOperationService operationService, IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context);
+        void ReturnPayment(decimal sum, Guid? orderId, Guid paymentTypeId, Guid transactionId, IPointOfSale pointOfSale, IUser cashier, IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context);
+        bool CanPaySilently(decimal sum, Guid? orderId, Guid paymentTypeId, IPaymentDataContext context);
+        void PaySilently(decimal sum, IOrder order, IPaymentItem paymentItem, Guid transactionId, IPointOfSale pointOfSale, IUser cashier, IReceiptPrinter printer, IPaymentDataContext context);
+        void ReturnPaymentWithoutOrder(decimal sum, Guid? orderId, Guid paymentTypeId, IPointOfSale pointOfSale, IUser cashier, IReceiptPrinter printer, IViewManager viewManager);
+        void CollectData(Guid orderId, Guid paymentTypeId, IUser cashier, IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context);
+        void EmergencyCancelPayment(decimal sum, Guid? orderId, Guid paymentTypeId, Guid transactionId, IPointOfSale pointOfSale, IUser cashier, IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context);
+        void EmergencyCancelPaymentSilently(decimal sum, Guid? orderId, Guid paymentTypeId, Guid transactionId, IPointOfSale pointOfSale, IUser cashier, IReceiptPrinter printer, IPaymentDataContext context);
+        void OnPaymentAdded(IOrder order, IPaymentItem paymentItem, IUser cashier, IOperationService operations, IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context);
+        bool OnPreliminaryPaymentEditing(IOrder order, IPaymentItem paymentItem, IUser cashier, IOperationService operationService, IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context);
+    }
+
+    public interface IChequeTaskProcessor
+    {
+        bool IsPrimary { get; }
+        BeforeDoCheckActionResult BeforeDoCheckAction(ChequeTask chequeTask, ICashRegisterInfo device, CashRegisterChequeExtensions chequeExtensions, IViewManager viewManager);
+        void AfterDoCheckAction(ChequeTask chequeTask, PostResult result, ICashRegisterInfo device, IViewManager viewManager);
+        void BeforePayIn(ICashRegisterInfo device, decimal sumToPayIn, bool isCloseSession, IUser cashier, IViewManager viewManager);
+        void AfterPayIn(ICashRegisterInfo device, decimal sum, PostResult result, IViewManager viewManager);
+        void BeforePayOut(ICashRegisterInfo device, decimal availableSum, ref decimal sumToPayOut, bool isCloseSession, IUser cashier, IViewManager viewManager);
+        void AfterPayOut(ICashRegisterInfo device, decimal sum, PostResult result, IViewManager viewManager);
+        void BeforeXReport(ICashRegisterInfo device, IUser authUser, IViewManager viewManager);
+        void AfterXReport(ICashRegisterInfo device, PostResult result, IViewManager viewManager);
+        void BeforeZReport(ICashRegisterInfo device, decimal cashRest, IUser authUser, IViewManager viewManager);
+        void AfterZReport(ICashRegisterInfo device, PostResult result, IUser authUser, IViewManager viewManager);
+    }
+
+    public interface IOperationService
+    {
+        IOrder GetOrderById(Guid orderId);
+        IDisposable RegisterPaymentSystem(IPaymentProcessor paymentProcessor);
+        IDisposable RegisterChequeTaskProcessor(IChequeTaskProcessor chequeTaskProcessor);
+        ICredentials GetCredentials();
+        IReadOnlyList<IPaymentType> GetPaymentTypes();
+        IPaymentItem AddExternalPaymentItem(decimal sum, bool isProcessed, ExternalPaymentItemAdditionalData additionalData, IPaymentType paymentType, IOrder order, ICredentials credentials);
+        IPrinterRef GetReportPrinter();
+        void Print(IPrinterRef printer, Document document);
+    }
+
+    public interface IPluginIntegrationService
+    {
+        string GetConfigsDirectoryPath();
+        string GetDataStorageDirectoryPath();
+    }
+
+    public interface ILicensingService
+    {
+        IDisposable AcquireSlot(int moduleId, Guid clientId);
+    }
+
+    public interface IFrontPlugin : IDisposable
+    {
+    }
+
+    public static class PluginContext
+    {
+        public static IOperationService Operations { get; set; }
+        public static IPluginIntegrationService Integration { get; set; }
+        public static ILicensingService Licensing { get; set; }
+    }
+}
