@@ -16,9 +16,9 @@ namespace Plugin.Sdk.Services
         protected abstract T GetDefaultConfig();
 
         /// <summary>
-        /// The cached settings; on a miss ConfigFileName is read, else BaseConfigFileName, else the defaults.
+        /// The settings cached under the file's path; on a miss ConfigFileName is read, else BaseConfigFileName, else the defaults.
         /// </summary>
-        public virtual T Load() => appCache.GetOrAdd(ConfigFileName, () => Read(ConfigFileName) ?? Read(BaseConfigFileName) ?? GetDefaultConfig());
+        public virtual T Load() => appCache.GetOrAdd(PathOf(ConfigFileName), () => Read(ConfigFileName) ?? Read(BaseConfigFileName) ?? GetDefaultConfig());
 
         public void Save(T config)
         {
@@ -26,7 +26,7 @@ namespace Plugin.Sdk.Services
             {
                 new XmlSerializer(typeof(T)).Serialize(stream, config);
             }
-            appCache.Add(ConfigFileName, config);
+            appCache.Add(PathOf(ConfigFileName), config);
         }
 
         private T Read(string fileName)
