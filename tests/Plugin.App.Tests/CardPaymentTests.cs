@@ -87,11 +87,13 @@ public class CardPaymentTests
     }
 
     [Fact]
-    public void AfterZReport_settles_every_terminal_and_only_logs_a_failure()
+    public void AfterZReport_settles_every_terminal_two_seconds_apart_and_only_logs_a_failure()
     {
         using (var host = new TestHost(TestHost.TwoTerminals))
         {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
             host.Cheque.AfterZReport(null!, new PostResult(), null!, null!);
+            Assert.True(watch.Elapsed >= TimeSpan.FromSeconds(2), "TimeBetweenTransactions keeps 2 s between the two requests");
             Assert.Equal(["Settle T1", "Settle T2"], host.Proxy.Requests.Select(request => $"{request.Action} {request.Body["Tpn"]}"));
         }
         using (var host = new TestHost("<DejavooTerminal><Tpn>T1</Tpn><AuthKey>wrong</AuthKey></DejavooTerminal>"))
