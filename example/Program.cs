@@ -20,7 +20,7 @@ Order? order = null;
 PaymentDataContext? lastCardContext = null;
 IPaymentProcessor System(string name) => host.PaymentSystems.First(p => p.PaymentSystemKey == $"dejavoo_{name}_payment");
 PaymentItem AddLine(string name, decimal sum, string? customData) => (PaymentItem)host.AddExternalPaymentItem(sum, false,
-    new() { CustomData = customData! }, host.GetPaymentTypes().First(t => t.PaymentSystemKey == System(name).PaymentSystemKey), order!, host.GetCredentials());
+    new() { CustomData = customData! }, host.GetPaymentTypes().First(t => t.PaymentSystemKey == $"dejavoo_{name}_payment"), order!, host.GetCredentials());
 void ShowOrder()
 {
     Console.WriteLine($"Order {order!.Number}: {order.ResultSum}");

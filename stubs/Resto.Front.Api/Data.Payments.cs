@@ -1,11 +1,8 @@
 // Stand-in for the POS front's plug-in API (Resto.Front.Api): the members this plug-in calls or implements.
-using System;
-
 namespace Resto.Front.Api.Data.Payments
 {
     public interface IPaymentItem
     {
-        Guid Id { get; }
         decimal Sum { get; }
     }
 
@@ -18,7 +15,6 @@ namespace Resto.Front.Api.Data.Payments
 
     public interface IPaymentType
     {
-        Guid Id { get; }
         string Name { get; }
         string PaymentSystemKey { get; }
     }

@@ -23,7 +23,7 @@ namespace Resto.Front.Api.InMemory
 
         public IDisposable RegisterPaymentSystem(IPaymentProcessor paymentProcessor)
         {
-            var paymentType = new PaymentType(Guid.NewGuid(), paymentProcessor.PaymentSystemName, paymentProcessor.PaymentSystemKey);
+            var paymentType = new PaymentType(paymentProcessor.PaymentSystemName, paymentProcessor.PaymentSystemKey);
             PaymentSystems.Add(paymentProcessor);
             _paymentTypes.Add(paymentType);
             return new Registration(() => { PaymentSystems.Remove(paymentProcessor); _paymentTypes.Remove(paymentType); });
@@ -41,7 +41,7 @@ namespace Resto.Front.Api.InMemory
 
         public IPaymentItem AddExternalPaymentItem(decimal sum, bool isProcessed, ExternalPaymentItemAdditionalData additionalData, IPaymentType paymentType, IOrder order, ICredentials credentials)
         {
-            var item = new PaymentItem(Guid.NewGuid(), sum, paymentType, additionalData?.CustomData) { IsProcessed = isProcessed };
+            var item = new PaymentItem(sum, paymentType, additionalData?.CustomData) { IsProcessed = isProcessed };
             ((Order)order).Payments.Add(item);
             return item;
         }
@@ -59,18 +59,16 @@ namespace Resto.Front.Api.InMemory
         public List<PaymentItem> Payments { get; } = new List<PaymentItem>();
     }
 
-    public class PaymentItem(Guid id, decimal sum, IPaymentType paymentType, string customData) : IPaymentItem
+    public class PaymentItem(decimal sum, IPaymentType paymentType, string customData) : IPaymentItem
     {
-        public Guid Id => id;
         public decimal Sum => sum;
         public IPaymentType PaymentType => paymentType;
         public string CustomData => customData;
         public bool IsProcessed { get; set; }
     }
 
-    public class PaymentType(Guid id, string name, string paymentSystemKey) : IPaymentType
+    public class PaymentType(string name, string paymentSystemKey) : IPaymentType
     {
-        public Guid Id => id;
         public string Name => name;
         public string PaymentSystemKey => paymentSystemKey;
     }

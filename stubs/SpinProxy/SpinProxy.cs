@@ -99,7 +99,7 @@ public sealed class SpinProxy : IDisposable
     }
 
     private static JsonObject General(string resultCode, string message) =>
-        new() { ["GeneralResponse"] = new JsonObject { ["ResultCode"] = resultCode, ["StatusCode"] = resultCode == "0" ? "0000" : "1999", ["Message"] = message, ["DetailedMessage"] = message } };
+        new() { ["GeneralResponse"] = new JsonObject { ["ResultCode"] = resultCode, ["Message"] = message } };
 
     public void Dispose() => _listener.Close();
 }

@@ -53,7 +53,7 @@ sealed class TestHost : IDisposable
     public IPaymentDataContext Pay(int choice = 0)
     {
         var context = new PaymentDataContext(null!);
-        Card.Pay(40m, Order, new PaymentItem(Guid.NewGuid(), 40m, null!, null!), Guid.NewGuid(), null!, null!, Operations, null!, new ViewManager((_, _) => choice), context);
+        Card.Pay(40m, Order, new PaymentItem(40m, null!, null!), Guid.NewGuid(), null!, null!, Operations, null!, new ViewManager((_, _) => choice), context);
         return context;
     }
 
