@@ -23,28 +23,28 @@ namespace Plugin.App.Services.Configs
         /// </summary>
         public override DejavooConfig Load()
         {
-            var load = base.Load();
+            var config = base.Load();
             // Only absolute http or https addresses are kept. A relative path, another scheme or
             // an unparseable value falls back to the default server.
-            if (!Uri.TryCreate(load.Server, UriKind.Absolute, out Uri? result)
-                || (result?.Scheme != Uri.UriSchemeHttp && result?.Scheme != Uri.UriSchemeHttps))
+            if (!Uri.TryCreate(config.Server, UriKind.Absolute, out Uri? serverUri)
+                || (serverUri?.Scheme != Uri.UriSchemeHttp && serverUri?.Scheme != Uri.UriSchemeHttps))
             {
-                load.Server = GetDefaultConfig().Server;
+                config.Server = GetDefaultConfig().Server;
                 _logger.Information("Server had an incorrect value, the default value will be applied");
             }
-            if (load.TipValues == null)
+            if (config.TipValues == null)
             {
-                load.TipValues = GetDefaultConfig().TipValues;
+                config.TipValues = GetDefaultConfig().TipValues;
             }
             // Values below 2 are raised to 2, so a loaded config never has less than 2 here.
-            if (load.TimeBetweenTransactions < 2)
+            if (config.TimeBetweenTransactions < 2)
             {
-                load.TimeBetweenTransactions = 2;
+                config.TimeBetweenTransactions = 2;
             }
 
-            Save(load);
+            Save(config);
 
-            return load;
+            return config;
         }
 
         protected override DejavooConfig GetDefaultConfig()
